@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Data;
+using System.Windows.Forms;
+
+namespace MW_HouseholdLedger
+{
+    public class MW_CategoryDataSet : DataSet
+    {
+        private static MW_CategoryDataSet oCategoryDataSet = null;
+
+        public static MW_CategoryDataSet Instance()
+        {
+            if (oCategoryDataSet == null)
+            { 
+                oCategoryDataSet = new MW_CategoryDataSet();
+            }
+
+            return oCategoryDataSet;
+        }
+
+        public MW_CategoryDataSet()
+        {
+            MWSqlDB.Instance().CategoryDataSet(this);
+        }
+
+        public int Insert(int nType, int nParentsIdx, string CategoryName)
+        {
+            int nIdx = MWSqlDB.Instance().CategoryInsert(nType, nParentsIdx, CategoryName);
+            DataRow DR = this.Tables[0].NewRow();
+
+            DR[0] = nIdx;
+            DR[1] = nType;
+            DR[2] = CategoryName;
+            DR[3] = nParentsIdx;
+
+            Tables[0].Rows.Add(DR);
+
+            return nIdx;
+        }
+        public bool Delete(string nIdx)
+        {
+            foreach (DataRow DR in Tables[0].Rows)
+            {
+                if (DR[0].ToString().Equals(nIdx))
+                {
+                    Tables[0].Rows.Remove(DR);
+                    break;
+                }
+            }
+
+            return MWSqlDB.Instance().CategoryDelete(nIdx);
+        }
+        public void Update(string nIdx, string CategoryName)
+        {
+            foreach (DataRow DR in Tables[0].Rows)
+            {
+                if (DR[0].ToString().Equals(nIdx))
+                {
+                    DR["category"] = CategoryName;
+                    break;
+                }
+            }
+            MWSqlDB.Instance().CategoryUpdate(nIdx, CategoryName);
+        }
+
+        public void CategoryTreeView(int moneyType, ref DataTable DT)
+        {
+            var EnuTemp = from Key in Tables[0].AsEnumerable().Where(Key => Key.Field<int>("moneytype") == moneyType)
+                          select Key;
+
+            DT = EnuTemp.CopyToDataTable<DataRow>();
+        }
+
+        public MW_Dictionary<int, string> GetDictionary(int moneyType, int subIdx)
+        {
+            var EnuTemp = Tables[0].AsEnumerable().Where(Key => Key.Field<int>("moneytype") == moneyType && Key.Field<long>("ParentsIdx") == subIdx)
+              .Select(Key => new { idx = Key.Field<int>("idx"), name = Key.Field<string>("category") }).AsEnumerable().ToDictionary(idx => idx.idx, name => name.name);
+
+
+            return new MW_Dictionary<int, string>(EnuTemp);
+        }
+    }
+}
