@@ -3,12 +3,8 @@ using System.Linq;
 
 namespace MW_HouseholdLedger
 {
-	public class MW_CategoryDataSet : DataSet
+	public partial class MW_CategoryDataSet : DataSet
 	{
-		public MW_CategoryDataSet()
-		{
-		}
-
 		public void CategoryTreeView(int moneyType, ref DataTable DT) 
 		{
 

@@ -2,7 +2,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
 
-namespace MW_HouseholdLedger
+namespace MW_GetIni
 {
     /// <summary>
     /// Settings live in an "INI" folder under the process's current working directory, which is not

@@ -8,13 +8,6 @@ using MW_LogWriter;
 
 namespace MW_HouseholdLedger
 {
-    public enum MWType
-    {
-        IMPORTMONEY,
-        EXPORTMONEY,
-        TOTALMONEY
-    }
-
     public class MWSqlDB
     {
         private static MWSqlDB oDBInstance = null;

@@ -6,20 +6,8 @@ using System.Windows.Forms;
 
 namespace MW_HouseholdLedger
 {
-    public class MW_CategoryDataSet : DataSet
+    public partial class MW_CategoryDataSet : DataSet
     {
-        private static MW_CategoryDataSet oCategoryDataSet = null;
-
-        public static MW_CategoryDataSet Instance()
-        {
-            if (oCategoryDataSet == null)
-            { 
-                oCategoryDataSet = new MW_CategoryDataSet();
-            }
-
-            return oCategoryDataSet;
-        }
-
         public MW_CategoryDataSet()
         {
             MWSqlDB.Instance().CategoryDataSet(this);
@@ -63,14 +51,6 @@ namespace MW_HouseholdLedger
                 }
             }
             MWSqlDB.Instance().CategoryUpdate(nIdx, CategoryName);
-        }
-
-        public void CategoryTreeView(int moneyType, ref DataTable DT)
-        {
-            var EnuTemp = from Key in Tables[0].AsEnumerable().Where(Key => Key.Field<int>("moneytype") == moneyType)
-                          select Key;
-
-            DT = EnuTemp.CopyToDataTable<DataRow>();
         }
 
         public MW_Dictionary<int, string> GetDictionary(int moneyType, int subIdx)
