@@ -103,7 +103,7 @@ namespace MW_HouseholdLedger
         /// </summary>
         public static void ReadInI(string sProfileName, string sSection, string sKey, out StringBuilder oData)
         {
-            oData = new StringBuilder();
+            oData = new StringBuilder(MWWINAPI.FILE_MAX);
             FileInfo Profile = new FileInfo(Properties.resource.INIDirectory + sProfileName);
             GetPrivateProfileString(sSection, sKey, "", oData, MWWINAPI.FILE_MAX, Profile.FullName);
         }
