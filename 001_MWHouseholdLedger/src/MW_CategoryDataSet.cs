@@ -12,8 +12,8 @@ namespace MW_HouseholdLedger
 						  where Key.Field<int>("moneytype") == moneyType
 						  select Key;
 			// CopyToDataTable throws InvalidOperationException when no row has this moneytype, so
-			// an unused money type fails instead of giving an empty table.
-			DT = Results.CopyToDataTable();
+			// an unused money type gets an empty table with the category columns instead.
+			DT = Results.Any() ? Results.CopyToDataTable() : Tables[0].Clone();
 			Results = null;
 			
 		}

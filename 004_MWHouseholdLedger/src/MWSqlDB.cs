@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
+using MW_GetIni;
 using MW_LogWriter;
 
 namespace MW_HouseholdLedger
@@ -17,7 +18,9 @@ namespace MW_HouseholdLedger
         public MWSqlDB()
         {
             conn = new SqlConnection(@"Data Source=dbhost.example\SQLEXPRESS;Database=MW_Household;User Id=sa;Password=<password>");
-            conn.ConnectionString = @"Data Source=dbhost.example\SQLEXPRESS;Database=MW_HouseholdDEV;User Id=sa;Password=<password>";
+            StringBuilder ConnectionString = new StringBuilder(1024);
+            MWGetINI.MWGetPrivateProfileString("DEFAULT", "ConnectionString", @"Data Source=dbhost.example\SQLEXPRESS;Database=MW_HouseholdDEV;User Id=sa;Password=<password>", ConnectionString, "MWSqlDB.ini");
+            conn.ConnectionString = ConnectionString.ToString();
         }
         public decimal[] DataSelect(string sDate, string eDate, StringBuilder Where, DataGridView DataGrid)
         {
