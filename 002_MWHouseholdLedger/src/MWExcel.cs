@@ -30,7 +30,7 @@ namespace MW_HouseholdLedger
 		
 		public MWExcel()
 		{
-			StringBuilder ExcelFile = new StringBuilder();
+			StringBuilder ExcelFile = new StringBuilder(1024);
 			MWGetINI.MWGetPrivateProfileString( "DEFAULT", "ExcelFilename", "MWHouseholdLedger.xls", ExcelFile, "MWExel.ini" );
 			ExcelFileName = ExcelFile.ToString(); 
 
@@ -42,7 +42,7 @@ namespace MW_HouseholdLedger
 			
 			// The path is relative to the current working directory, the same as
 			// ExcelDirectoryPath.
-			FileInfo fi= new FileInfo(@"DATA\" + ExcelFileName);
+			FileInfo fi= new FileInfo(Path.Combine(ExcelDirectoryPath, ExcelFileName));
 			m_sExcelFileFullPath = fi.FullName;
 			if(!fi.Exists)
 			{
@@ -286,9 +286,8 @@ namespace MW_HouseholdLedger
 				OleDbDataReader scalar = cmd.ExecuteReader();
 				if( scalar.Read() )
 				{
-					// sum() returns DBNull when a type has no rows, and Convert.ToInt32 turns
-					// DBNull into 0.
-					nData[i] = Convert.ToInt32( scalar.GetValue( 0 ) );
+					// sum() returns DBNull when a type has no rows, and that total stays 0.
+					nData[i] = scalar.GetValue( 0 ) is DBNull ? 0 : Convert.ToInt32( scalar.GetValue( 0 ) );
 				}
 				scalar.Dispose();
 				conn.Close();
