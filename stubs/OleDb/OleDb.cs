@@ -57,8 +57,7 @@ namespace System.Data.OleDb
         {
             Match insert = Match(@"^\s*insert\s+into\s+\[(.+)\$\]\s+values\s*\(");
             ISheet sheet;
-            List<string> columns;
-            HSSFWorkbook book = Load(insert.Groups[1].Value, out sheet, out columns);
+            HSSFWorkbook book = Load(insert.Groups[1].Value, out sheet);
             IRow row = sheet.CreateRow(sheet.LastRowNum + 1);
             for (int i = 0; i < Parameters.Values.Count; i++)
             {
@@ -83,8 +82,8 @@ namespace System.Data.OleDb
         {
             Match select = Match(@"^\s*select\s+(.+?)\s+from\s+\[(.+)\$\](?:\s+where\s+(\w+)\s*=\s*'(.*)')?\s*$");
             ISheet sheet;
-            List<string> columns;
-            Load(select.Groups[2].Value, out sheet, out columns);
+            Load(select.Groups[2].Value, out sheet);
+            List<string> columns = sheet.GetRow(0).Cells.Select(c => c.ToString()).ToList();
             Func<string, int> column = name => columns.FindIndex(c => c.Equals(name.Trim(), StringComparison.OrdinalIgnoreCase));
             var records = new List<object[]>();
             for (int i = 1; i <= sheet.LastRowNum; i++)
@@ -139,8 +138,8 @@ namespace System.Data.OleDb
             return match;
         }
 
-        // The workbook, the sheet that [name$] names and its column names from row 1.
-        private HSSFWorkbook Load(string name, out ISheet sheet, out List<string> columns)
+        // The workbook and the sheet that [name$] names.
+        private HSSFWorkbook Load(string name, out ISheet sheet)
         {
             HSSFWorkbook book;
             using (FileStream file = File.OpenRead(Connection.DataSource))
@@ -148,7 +147,6 @@ namespace System.Data.OleDb
                 book = new HSSFWorkbook(file);
             }
             sheet = book.GetSheet(name);
-            columns = sheet.GetRow(0).Cells.Select(c => c.ToString()).ToList();
             return book;
         }
     }
