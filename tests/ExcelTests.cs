@@ -70,5 +70,10 @@ public class ExcelTests
         ledger.InsertData(MWType.EXPORTMONEY, "食費", "2026/12/12", "ランチ", "1200");
         ledger.InsertData(MWType.EXPORTMONEY, "食費", "2026/12/13", "夕食", "3000");
         Assert.Equal(new[] { 250000, 4200 }, ledger.TotalData());
+
+        // A total beyond int fails, and the ledger stays usable.
+        ledger.InsertData(MWType.IMPORTMONEY, "賞与", "2026/12/20", "売却益", "3000000000");
+        Assert.Throws<System.OverflowException>(() => ledger.TotalData());
+        Assert.True(ledger.InsertData(MWType.EXPORTMONEY, "食費", "2026/12/21", "ランチ", "900"));
     }
 }

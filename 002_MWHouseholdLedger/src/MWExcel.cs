@@ -229,11 +229,16 @@ namespace MW_HouseholdLedger
 			cmd.Parameters.AddWithValue( "@Contents", (object)sContents ?? DBNull.Value );
 			cmd.Parameters.AddWithValue( "@Money", (object)sMoney ?? DBNull.Value );
 			
-			// The connection is opened and closed around each call. If ExecuteNonQuery throws, the
-			// connection stays open and the next Open fails.
+			// The connection is opened and closed around each call, also when ExecuteNonQuery throws.
 			conn.Open();
-			cmd.ExecuteNonQuery();
-			conn.Close();
+			try
+			{
+				cmd.ExecuteNonQuery();
+			}
+			finally
+			{
+				conn.Close();
+			}
 
 			return true;
 		}	// InsertData
@@ -283,14 +288,20 @@ namespace MW_HouseholdLedger
 				// string. Totals are indexed 0 for 入金 and 1 for 出金.
 				cmd.CommandText = string.Format("select sum(Money) from [{0}$] where type='{1}'",SheetName[0],i);
 				conn.Open();
-				OleDbDataReader scalar = cmd.ExecuteReader();
-				if( scalar.Read() )
+				try
 				{
-					// sum() returns DBNull when a type has no rows, and that total stays 0.
-					nData[i] = scalar.GetValue( 0 ) is DBNull ? 0 : Convert.ToInt32( scalar.GetValue( 0 ) );
+					OleDbDataReader scalar = cmd.ExecuteReader();
+					if( scalar.Read() )
+					{
+						// sum() returns DBNull when a type has no rows, and that total stays 0.
+						nData[i] = scalar.GetValue( 0 ) is DBNull ? 0 : Convert.ToInt32( scalar.GetValue( 0 ) );
+					}
+					scalar.Dispose();
 				}
-				scalar.Dispose();
-				conn.Close();
+				finally
+				{
+					conn.Close();
+				}
 			}
 			return nData;
 		}	// TotalData

@@ -14,7 +14,7 @@ namespace MW_GetIni
         private static extern int GetPrivateProfileString(string section, string key, string def, StringBuilder retVal, int size, string filePath);
 
         [DllImport("kernel32.dll", EntryPoint = "WritePrivateProfileString")]
-        private static extern long WritePrivateProfileString(string section, string key, string val, string filePath);
+        private static extern int WritePrivateProfileString(string section, string key, string val, string filePath);
 
         // INIファイル保存用フォルダ
         private const string PrivateProfilePath = "INI";

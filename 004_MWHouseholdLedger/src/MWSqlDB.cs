@@ -17,9 +17,9 @@ namespace MW_HouseholdLedger
 
         public MWSqlDB()
         {
-            conn = new SqlConnection(@"Data Source=dbhost.example\SQLEXPRESS;Database=MW_Household;User Id=sa;Password=<password>");
+            conn = new SqlConnection();
             StringBuilder ConnectionString = new StringBuilder(1024);
-            MWGetINI.MWGetPrivateProfileString("DEFAULT", "ConnectionString", @"Data Source=dbhost.example\SQLEXPRESS;Database=MW_HouseholdDEV;User Id=sa;Password=<password>", ConnectionString, "MWSqlDB.ini");
+            MWGetINI.MWGetPrivateProfileString("DEFAULT", "ConnectionString", @"Data Source=dbhost.example\SQLEXPRESS;Database=MW_HouseholdDEV", ConnectionString, "MWSqlDB.ini");
             conn.ConnectionString = ConnectionString.ToString();
         }
         public decimal[] DataSelect(string sDate, string eDate, StringBuilder Where, DataGridView DataGrid)

@@ -21,6 +21,9 @@ namespace MW_HouseholdLedger
                             byte[] wParam,
                             byte[] lParam);
 
+        [DllImport("user32.dll", EntryPoint = "PostMessage")]
+        private static extern int PostMessage(IntPtr hwnd, int wMsg, IntPtr wParam, IntPtr lParam);
+
         [DllImport("kernel32", EntryPoint = "WritePrivateProfileString")]
         private static extern long WritePrivateProfileString(string sSection,
                                                              string sKey,
@@ -55,8 +58,18 @@ namespace MW_HouseholdLedger
             byte[] MsgLen = new byte[4];
             byte[] byt = enc.GetBytes(Msg.ToString());
             MsgLen = System.BitConverter.GetBytes(byt.Length);
+            // PostMessageは非同期のため、受信側が読むまで残るメモリで渡す (受信側がMarshal.FreeHGlobalで解放)
+            IntPtr pMsgLen = Marshal.AllocHGlobal(MsgLen.Length);
+            IntPtr pByt = Marshal.AllocHGlobal(byt.Length);
+            Marshal.Copy(MsgLen, 0, pMsgLen, MsgLen.Length);
+            Marshal.Copy(byt, 0, pByt, byt.Length);
 
-            Ret = PostMessage(hwnd, (int)MessageType, MsgLen, byt);
+            Ret = PostMessage(hwnd, (int)MessageType, pMsgLen, pByt);
+            if (Ret == 0)
+            {
+                Marshal.FreeHGlobal(pMsgLen);
+                Marshal.FreeHGlobal(pByt);
+            }
 
             return Ret;
         }

@@ -18,15 +18,27 @@ namespace System.Data.OleDb
     public class OleDbConnection
     {
         internal string DataSource;
+        private bool m_bOpen;
 
         public OleDbConnection(string connectionString)
         {
             DataSource = Regex.Match(connectionString, @"Data Source=([^;]*)", RegexOptions.IgnoreCase).Groups[1].Value.Trim();
         }
 
-        public void Open() { }
+        // As the real provider does, a connection that is already open refuses another Open.
+        public void Open()
+        {
+            if (m_bOpen)
+            {
+                throw new InvalidOperationException("The connection is already open.");
+            }
+            m_bOpen = true;
+        }
 
-        public void Close() { }
+        public void Close()
+        {
+            m_bOpen = false;
+        }
     }
 
     public class OleDbParameterCollection

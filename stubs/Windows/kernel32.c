@@ -154,7 +154,7 @@ int GetPrivateProfileString(const char *section, const char *key, const char *de
 }
 
 /* Creates a missing file but not a missing folder (0 then). */
-long WritePrivateProfileString(const char *section, const char *key, const char *val, const char *path)
+int WritePrivateProfileString(const char *section, const char *key, const char *val, const char *path)
 {
     char *name = unix_path(path), *text = load(name);
     FILE *file;
