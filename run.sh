@@ -9,7 +9,7 @@ cd $1/bin/Debug/net48
 rm -f MW_Household.db
 mkdir -p INI
 printf '[DEFAULT]\r\nConnectionString=Data Source=127.0.0.1,14330;Database=MW_Household;User Id=sa;Password=stand-in\r\n' > INI/MWSqlDB.ini
-mono ../../../../stubs/SqlServer/bin/Debug/net48/SqlServer.exe 14330 MW_Household.db ../../../../004_MWHouseholdLedger/sql/MW_Household.sql &
+mono ../../../../stubs/SqlServer/bin/Debug/net48/SqlServer.exe 14330 MW_Household.db ../../../../sql/MW_Household.sql &
 server=$!
 trap "kill $server" EXIT
 until (echo > /dev/tcp/127.0.0.1/14330) 2>/dev/null; do kill -0 $server; sleep 0.2; done
