@@ -14,7 +14,7 @@ namespace MW_HouseholdLedger
 	public class MWExcel
 	{
 		private const string ExcelDirectoryPath = "DATA";
-		private static MWExcel oExelInstance = null;
+		private static MWExcel oExcelInstance = null;
 		
 		private const int m_nTotalSheetCount = 2;
 		
@@ -62,9 +62,9 @@ namespace MW_HouseholdLedger
 			// The columns are selected in the order Index, Type, Day, Category, Contents, Money,
 			// because the renaming below goes by position and not by name.
 			szQuery = string.Format( "select Index,Type,Day,Category,Contents,Money from [{0}$]", SheetName[0] );
-			OleDbDataAdapter cmd = new OleDbDataAdapter();
-			cmd.SelectCommand = new OleDbCommand( szQuery, conn );
-			cmd.Fill( m_cDataSet ); 
+			OleDbDataAdapter dataAdapter = new OleDbDataAdapter();
+			dataAdapter.SelectCommand = new OleDbCommand( szQuery, conn );
+			dataAdapter.Fill( m_cDataSet ); 
 			
 			m_cDataSet.Tables[0].Columns[0].ColumnName = "No";
 			m_cDataSet.Tables[0].Columns[1].ColumnName = "タイプ";
@@ -269,11 +269,11 @@ namespace MW_HouseholdLedger
 		/// </summary>
 		public static MWExcel Instance()
 		{			
-			if( oExelInstance == null )
+			if( oExcelInstance == null )
 			{									
-				oExelInstance = new MWExcel();
+				oExcelInstance = new MWExcel();
 			}
-			return oExelInstance;
+			return oExcelInstance;
 		}	// Instance
 
 		public int[] TotalData()

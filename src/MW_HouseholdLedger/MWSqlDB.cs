@@ -98,7 +98,7 @@ namespace MW_HouseholdLedger
         }
         public int DataInsert(MWType type, string category, string date, string Contents, string money)
         {
-            int i = 0;
+            int nIdx = 0;
 
             string strType = "";
 
@@ -130,14 +130,14 @@ namespace MW_HouseholdLedger
                     SqlDataReader reader = cmd.ExecuteReader();
                     if (reader.Read())
                     {
-                        i = Convert.ToInt32(reader.GetValue(0));
+                        nIdx = Convert.ToInt32(reader.GetValue(0));
                     }
 
                     reader = null;
                 }
                 catch (SqlException e)
                 {
-                    i = -1;
+                    nIdx = -1;
                     MWLogWriter.Instance().LogWrite(e.ToString());
                 }
                 finally
@@ -146,7 +146,7 @@ namespace MW_HouseholdLedger
                     cmd.Dispose();
                     cmd = null;
                 }
-            return i;
+            return nIdx;
         }
 
         public void DataModify(string idx, MWType type, string category, string date, string Contents, string money)
