@@ -20,7 +20,7 @@ namespace MW_GetIni
         private const string PrivateProfilePath = "INI";
 
         // INIファイルのバッファサイズ
-        private const int BufferSize = 1024;
+        internal const int BufferSize = 1024;
 
         /// <summary>
         /// INI-ファイルから文字列を読み込む.

@@ -30,7 +30,7 @@ namespace MW_HouseholdLedger
 		
 		public MWExcel()
 		{
-			StringBuilder ExcelFile = new StringBuilder(1024);
+			StringBuilder ExcelFile = new StringBuilder(MWGetINI.BufferSize);
 			MWGetINI.MWGetPrivateProfileString( "DEFAULT", "ExcelFilename", "MWHouseholdLedger.xls", ExcelFile, "MWExel.ini" );
 			ExcelFileName = ExcelFile.ToString(); 
 
@@ -57,11 +57,9 @@ namespace MW_HouseholdLedger
 		public DataTable SelectData()
 		{
 			m_cDataSet = new DataSet();
-			string szQuery = "";
-			
 			// The columns are selected in the order Index, Type, Day, Category, Contents, Money,
 			// because the renaming below goes by position and not by name.
-			szQuery = string.Format( "select Index,Type,Day,Category,Contents,Money from [{0}$]", SheetName[0] );
+			string szQuery = string.Format( "select Index,Type,Day,Category,Contents,Money from [{0}$]", SheetName[0] );
 			OleDbDataAdapter dataAdapter = new OleDbDataAdapter();
 			dataAdapter.SelectCommand = new OleDbCommand( szQuery, conn );
 			dataAdapter.Fill( m_cDataSet ); 
@@ -202,7 +200,7 @@ namespace MW_HouseholdLedger
 
 			// The next Index is the row count plus one. It is read before the type check, so an
 			// invalid type still costs one query.
-			int		   nTableIndex = TableIndex( new StringBuilder( SheetName[0] ) );
+			int		   nTableIndex = TableIndex( SheetName[0] );
 			if( nType == MWType.IMPORTMONEY )
 			{
 				nType_num = 0;
@@ -243,7 +241,7 @@ namespace MW_HouseholdLedger
 			return true;
 		}	// InsertData
 		
-		private int TableIndex( StringBuilder sTableName )
+		private int TableIndex( string sTableName )
 		{
 			int		nIndex = 0;
 
@@ -282,7 +280,7 @@ namespace MW_HouseholdLedger
 			OleDbCommand cmd = new OleDbCommand();
 			cmd.Connection = conn;
 
-			for(int i=0; i<2; i++)
+			for(int i=0; i<nData.Length; i++)
 			{
 				// Type is compared as the text '0' or '1' because InsertData stores it as a
 				// string. Totals are indexed 0 for 入金 and 1 for 出金.

@@ -18,7 +18,7 @@ namespace MW_HouseholdLedger
         public MWSqlDB()
         {
             conn = new SqlConnection();
-            StringBuilder ConnectionString = new StringBuilder(1024);
+            StringBuilder ConnectionString = new StringBuilder(MWGetINI.BufferSize);
             MWGetINI.MWGetPrivateProfileString("DEFAULT", "ConnectionString", @"Data Source=dbhost.example\SQLEXPRESS;Database=MW_HouseholdDEV", ConnectionString, "MWSqlDB.ini");
             conn.ConnectionString = ConnectionString.ToString();
         }
@@ -53,9 +53,6 @@ namespace MW_HouseholdLedger
             dataAdapter.Fill(dt);
             DataGrid.DataSource = dt;
 
-            dt = null;
-            dataAdapter = null;
-
             strSql = string.Format(@"select a.MoneyType,sum(a.Money) from TBL_AccountBook a
                                     inner join TBL_Category b on a.category = b.idx
                                     where a.moneyday between {0} and {1} {2}
@@ -81,8 +78,6 @@ namespace MW_HouseholdLedger
                             break;
                     }
                 }
-
-                reader = null;
             }
             catch (SqlException e)
             {
@@ -132,8 +127,6 @@ namespace MW_HouseholdLedger
                     {
                         nIdx = Convert.ToInt32(reader.GetValue(0));
                     }
-
-                    reader = null;
                 }
                 catch (SqlException e)
                 {
@@ -240,7 +233,6 @@ namespace MW_HouseholdLedger
                 {
                     nIdx = Convert.ToInt32(reader.GetValue(0));
                 }
-                reader = null;
             }
             catch(SqlException e)
             {
@@ -254,7 +246,6 @@ namespace MW_HouseholdLedger
                 cmd = null;
             }
 
-            strSql = null;
             return nIdx;
         }
 
@@ -296,9 +287,6 @@ namespace MW_HouseholdLedger
             dataAdapter.SelectCommand = new SqlCommand(strSql, conn);
             dataAdapter.Fill(DT);
 
-            dataAdapter = null;
-            strSql = null;
-
             return true;
         }
 
@@ -330,13 +318,10 @@ namespace MW_HouseholdLedger
 
         public void CategoryDataSet(MW_CategoryDataSet DT)
         {
-            string strSql = string.Format(@"select idx,moneytype,category,ParentsIdx from TBL_Category");
+            string strSql = @"select idx,moneytype,category,ParentsIdx from TBL_Category";
             SqlDataAdapter dataAdapter = new SqlDataAdapter();
             dataAdapter.SelectCommand = new SqlCommand(strSql, conn);
             dataAdapter.Fill(DT);
-
-            dataAdapter = null;
-            strSql = null;
         }
         public static MWSqlDB Instance()
         {

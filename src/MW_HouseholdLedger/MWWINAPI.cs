@@ -53,11 +53,10 @@ namespace MW_HouseholdLedger
         /// <returns>成功：0以外、失敗：0</returns>
         public static int MWSendMessage(IntPtr hwnd, MWMessage MessageType, StringBuilder Msg)
         {
-            System.Text.Encoding enc = System.Text.Encoding.GetEncoding("Shift_JIS");
+            Encoding enc = Encoding.GetEncoding("Shift_JIS");
             int Ret = 0;
-            byte[] MsgLen = new byte[4];
             byte[] byt = enc.GetBytes(Msg.ToString());
-            MsgLen = System.BitConverter.GetBytes(byt.Length);
+            byte[] MsgLen = BitConverter.GetBytes(byt.Length);
             // PostMessageは非同期のため、受信側が読むまで残るメモリで渡す (受信側がMarshal.FreeHGlobalで解放)
             IntPtr pMsgLen = Marshal.AllocHGlobal(MsgLen.Length);
             IntPtr pByt = Marshal.AllocHGlobal(byt.Length);
@@ -78,13 +77,10 @@ namespace MW_HouseholdLedger
 
         public static int MessageLength(IntPtr nLength)
         {
-            int iLength;
             byte[] byteMsg = new byte[4];
 
-            Marshal.Copy(nLength, byteMsg, 0, 4);
-            iLength = System.BitConverter.ToInt32(byteMsg, 0);
-            byteMsg = null;
-            return iLength;                
+            Marshal.Copy(nLength, byteMsg, 0, byteMsg.Length);
+            return BitConverter.ToInt32(byteMsg, 0);
         }
 
 
@@ -126,12 +122,8 @@ namespace MW_HouseholdLedger
         /// </summary>
         public static int ReadInI(string sProfileName, string sSection, string sKey)
         {
-            int iData;
-
             FileInfo Profile = new FileInfo(Properties.resource.INIDirectory + sProfileName);
-            iData = GetPrivateProfileInt(sSection, sKey, 0, Profile.FullName);
-
-            return iData;
+            return GetPrivateProfileInt(sSection, sKey, 0, Profile.FullName);
         }
 
         public const int FILE_MAX = 1024;

@@ -56,7 +56,7 @@ namespace MW_HouseholdLedger
         public MW_Dictionary<int, string> GetDictionary(int moneyType, int subIdx)
         {
             var Categories = Tables[0].AsEnumerable().Where(Key => Key.Field<int>("moneytype") == moneyType && Key.Field<long>("ParentsIdx") == subIdx)
-              .Select(Key => new { idx = Key.Field<int>("idx"), name = Key.Field<string>("category") }).AsEnumerable().ToDictionary(Category => Category.idx, Category => Category.name);
+              .Select(Key => new { idx = Key.Field<int>("idx"), name = Key.Field<string>("category") }).ToDictionary(Category => Category.idx, Category => Category.name);
 
 
             return new MW_Dictionary<int, string>(Categories);

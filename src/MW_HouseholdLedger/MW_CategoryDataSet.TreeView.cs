@@ -14,7 +14,6 @@ namespace MW_HouseholdLedger
 			// CopyToDataTable throws InvalidOperationException when no row has this moneytype, so
 			// an unused money type gets an empty table with the category columns instead.
 			DT = Results.Any() ? Results.CopyToDataTable() : Tables[0].Clone();
-			Results = null;
 			
 		}
 
